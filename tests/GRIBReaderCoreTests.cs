@@ -84,6 +84,11 @@ namespace GDALCustom.Tests
             for (int i = 0; i < buffer.Length; ++i) buffer[i] = -1;
             reader.gdalReadBand(reader.gdalGetBandWithIndex(1), 1, 1, 3, 2, buffer, 2, 3, 2, 6);
             Assert.Equal(new double[] { -1, -1, 7, 8, 9, -1, -1, -1, 12, 13, 14, -1, -1, -1 }, buffer);
+
+            // A window that runs past the raster's right edge fails in GDAL and leaves the buffer as it was.
+            var before = (double[])buffer.Clone();
+            Assert.Throws<IOException>(() => reader.gdalReadBand(reader.gdalGetBandWithIndex(1), 4, 0, 3, 1, buffer, 0, 3, 1, 3));
+            Assert.Equal(before, buffer);
             reader.gdalClose();
         }
     }

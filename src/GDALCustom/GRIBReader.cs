@@ -46,6 +46,8 @@ namespace GDALCustom
                 // GDALOpen takes a narrow char string, so the path is copied into unmanaged memory
                 // as ANSI.
                 IntPtr p = Marshal.StringToHGlobalAnsi(fileName);
+                // A dataset this reader already holds is closed before its handle is replaced.
+                gdalClose();
                 hDataset = Module1.GDALOpen((System.SByte*)(void*)p, GDALAccess.GA_ReadOnly);
                 // The copied path is freed once GDALOpen returns; the handle does not depend on
                 // that buffer.
@@ -212,8 +214,12 @@ namespace GDALCustom
             {
                 // GDAL resamples the width x height window into a bufferWidth x bufferHeight grid
                 // of doubles; pixel spacing 0 means the type size and each line is bufferWidth * 8
-                // bytes.
-                Module1.GDALRasterIO((void*)hBand, GDALRWFlag.GF_Read, x, y, width, height, (void*)p, bufferWidth, bufferHeight, GDALDataType.GDT_Float64, 0, bufferWidth * sizeof(double));
+                // bytes. A failed read, such as a window outside the raster, throws and leaves the
+                // caller's buffer untouched.
+                if (Module1.GDALRasterIO((void*)hBand, GDALRWFlag.GF_Read, x, y, width, height, (void*)p, bufferWidth, bufferHeight, GDALDataType.GDT_Float64, 0, bufferWidth * sizeof(double)) != CPLErr.CE_None)
+                {
+                    throw new IOException("GDAL could not read the requested window of the band.");
+                }
                 for (int i = 0; i < bufferHeight; ++i)
                 {
                     // Copies one line at a time so rows land bufferStride elements apart in the
