@@ -1,5 +1,5 @@
 /// <summary>
-/// The GDAL C enums that the P/Invoke declarations in Module1 use, at GDAL's own values.
+/// The GDAL C enums that the P/Invoke declarations in NativeMethods use, at GDAL's own values.
 /// </summary>
 internal enum CPLErr
 {

@@ -25,7 +25,7 @@ namespace GDALCustom
         {
             // gdalRegistered is never set to true in this class, so each new reader calls
             // GDALAllRegister again.
-            if (!gdalRegistered) Module1.GDALAllRegister();
+            if (!gdalRegistered) NativeMethods.GDALAllRegister();
         }
 
         /// <summary>
@@ -48,7 +48,7 @@ namespace GDALCustom
                 IntPtr p = Marshal.StringToHGlobalAnsi(fileName);
                 // A dataset this reader already holds is closed before its handle is replaced.
                 gdalClose();
-                hDataset = Module1.GDALOpen((System.SByte*)(void*)p, GDALAccess.GA_ReadOnly);
+                hDataset = NativeMethods.GDALOpen((System.SByte*)(void*)p, GDALAccess.GA_ReadOnly);
                 // The copied path is freed once GDALOpen returns; the handle does not depend on
                 // that buffer.
                 Marshal.FreeHGlobal(p);
@@ -73,7 +73,7 @@ namespace GDALCustom
             void* hDS = hDataset;
             if (hDS != null)
             {
-                Module1.GDALClose(hDS);
+                NativeMethods.GDALClose(hDS);
                 hDataset = null;
             }
         }
@@ -99,7 +99,7 @@ namespace GDALCustom
                     size = -1;
                 }
 
-                t = (double*)Module1.AllocNativeMemory((uint)size);
+                t = (double*)NativeMethods.AllocNativeMemory((uint)size);
 
                 try
                 {
@@ -109,13 +109,13 @@ namespace GDALCustom
                     Marshal.Copy(transform, 0, a, transform.Length);
                     // GDAL writes six coefficients, so transform should hold at least six
                     // elements.
-                    Module1.GDALGetGeoTransform(hDataset, t);
+                    NativeMethods.GDALGetGeoTransform(hDataset, t);
                     IntPtr b = (IntPtr)t;
                     Marshal.Copy(b, transform, 0, transform.Length);
                 }
                 finally
                 {
-                    Module1.FreeNativeMemory(t);
+                    NativeMethods.FreeNativeMemory(t);
                 }
             }
         }
@@ -126,7 +126,7 @@ namespace GDALCustom
         /// <returns></returns>
         public unsafe int gdalRasterXSize()
         {
-            return Module1.GDALGetRasterXSize(hDataset);
+            return NativeMethods.GDALGetRasterXSize(hDataset);
         }
 
         /// <summary>
@@ -135,7 +135,7 @@ namespace GDALCustom
         /// <returns></returns>
         public unsafe int gdalRasterYSize()
         {
-            return Module1.GDALGetRasterYSize(hDataset);
+            return NativeMethods.GDALGetRasterYSize(hDataset);
         }
 
         /// <summary>
@@ -144,7 +144,7 @@ namespace GDALCustom
         /// <returns></returns>
         public unsafe int gdalRasterCount()
         {
-            return Module1.GDALGetRasterCount(hDataset);
+            return NativeMethods.GDALGetRasterCount(hDataset);
         }
 
         /// <summary>
@@ -154,7 +154,7 @@ namespace GDALCustom
         /// <returns></returns>
         unsafe public IntPtr gdalGetBandWithIndex(int bandIndex)
         {
-            return (IntPtr)Module1.GDALGetRasterBand(hDataset, bandIndex); 
+            return (IntPtr)NativeMethods.GDALGetRasterBand(hDataset, bandIndex); 
         }
 
         /// <summary>
@@ -169,7 +169,7 @@ namespace GDALCustom
             p = (System.SByte*)(void*)Marshal.StringToHGlobalAnsi(metadata);
             // A null domain looks the item up in the band's default metadata domain; a null result
             // means the item is absent and the method returns null.
-            System.SByte *m = Module1.GDALGetMetadataItem((void*)hBand, p, null);
+            System.SByte *m = NativeMethods.GDALGetMetadataItem((void*)hBand, p, null);
             string mStr = null;
             if(m!= null)
             {
@@ -208,7 +208,7 @@ namespace GDALCustom
             }
 
             double * p;
-            p = (double*)Module1.AllocNativeMemory((uint)size);
+            p = (double*)NativeMethods.AllocNativeMemory((uint)size);
 
             try
             {
@@ -216,7 +216,7 @@ namespace GDALCustom
                 // of doubles; pixel spacing 0 means the type size and each line is bufferWidth * 8
                 // bytes. A failed read, such as a window outside the raster, throws and leaves the
                 // caller's buffer untouched.
-                if (Module1.GDALRasterIO((void*)hBand, GDALRWFlag.GF_Read, x, y, width, height, (void*)p, bufferWidth, bufferHeight, GDALDataType.GDT_Float64, 0, bufferWidth * sizeof(double)) != CPLErr.CE_None)
+                if (NativeMethods.GDALRasterIO((void*)hBand, GDALRWFlag.GF_Read, x, y, width, height, (void*)p, bufferWidth, bufferHeight, GDALDataType.GDT_Float64, 0, bufferWidth * sizeof(double)) != CPLErr.CE_None)
                 {
                     throw new IOException("GDAL could not read the requested window of the band.");
                 }
@@ -231,7 +231,7 @@ namespace GDALCustom
             }
             finally
             {
-                Module1.FreeNativeMemory(p);
+                NativeMethods.FreeNativeMemory(p);
             }
         }
      }

@@ -6,7 +6,7 @@ using System.Security;
 /// P/Invoke declarations for the GDAL C API and the C runtime heap; every handle is passed as a raw
 /// pointer.
 /// </summary>
-internal class Module1
+internal class NativeMethods
 {
     [DllImport("gdal.dll")]
     [SuppressUnmanagedCodeSecurity]
