@@ -48,7 +48,7 @@ namespace GDALCustom
                 IntPtr p = Marshal.StringToHGlobalAnsi(fileName);
                 // A dataset this reader already holds is closed before its handle is replaced.
                 gdalClose();
-                hDataset = NativeMethods.GDALOpen((System.SByte*)(void*)p, GDALAccess.GA_ReadOnly);
+                hDataset = NativeMethods.GDALOpen((sbyte*)p, GDALAccess.GA_ReadOnly);
                 // The copied path is freed once GDALOpen returns; the handle does not depend on
                 // that buffer.
                 Marshal.FreeHGlobal(p);
@@ -70,10 +70,9 @@ namespace GDALCustom
         {
             // Clearing the field after closing makes a second call a no-op instead of closing the
             // same handle twice.
-            void* hDS = hDataset;
-            if (hDS != null)
+            if (hDataset != null)
             {
-                NativeMethods.GDALClose(hDS);
+                NativeMethods.GDALClose(hDataset);
                 hDataset = null;
             }
         }
@@ -103,15 +102,13 @@ namespace GDALCustom
 
                 try
                 {
-                    IntPtr a = (IntPtr)t;
                     // The caller's values are copied in first, so any element GDAL does not write
                     // comes back unchanged.
-                    Marshal.Copy(transform, 0, a, transform.Length);
+                    Marshal.Copy(transform, 0, (IntPtr)t, transform.Length);
                     // GDAL writes six coefficients, so transform should hold at least six
                     // elements.
                     NativeMethods.GDALGetGeoTransform(hDataset, t);
-                    IntPtr b = (IntPtr)t;
-                    Marshal.Copy(b, transform, 0, transform.Length);
+                    Marshal.Copy((IntPtr)t, transform, 0, transform.Length);
                 }
                 finally
                 {
@@ -166,10 +163,10 @@ namespace GDALCustom
         unsafe public string gdalGetBandMetadata(IntPtr hBand, string metadata)
         {
             System.SByte *p;
-            p = (System.SByte*)(void*)Marshal.StringToHGlobalAnsi(metadata);
+            p = (sbyte*)Marshal.StringToHGlobalAnsi(metadata);
             // A null domain looks the item up in the band's default metadata domain; a null result
             // means the item is absent and the method returns null.
-            System.SByte *m = NativeMethods.GDALGetMetadataItem((void*)hBand, p, null);
+            sbyte* m = NativeMethods.GDALGetMetadataItem((void*)hBand, p, null);
             string mStr = null;
             if(m!= null)
             {
@@ -216,7 +213,7 @@ namespace GDALCustom
                 // of doubles; pixel spacing 0 means the type size and each line is bufferWidth * 8
                 // bytes. A failed read, such as a window outside the raster, throws and leaves the
                 // caller's buffer untouched.
-                if (NativeMethods.GDALRasterIO((void*)hBand, GDALRWFlag.GF_Read, x, y, width, height, (void*)p, bufferWidth, bufferHeight, GDALDataType.GDT_Float64, 0, bufferWidth * sizeof(double)) != CPLErr.CE_None)
+                if (NativeMethods.GDALRasterIO((void*)hBand, GDALRWFlag.GF_Read, x, y, width, height, p, bufferWidth, bufferHeight, GDALDataType.GDT_Float64, 0, bufferWidth * sizeof(double)) != CPLErr.CE_None)
                 {
                     throw new IOException("GDAL could not read the requested window of the band.");
                 }
@@ -225,8 +222,7 @@ namespace GDALCustom
                     // Copies one line at a time so rows land bufferStride elements apart in the
                     // managed array, starting at bufferOffset; for example stride 120 and offset
                     // 10 put row 2 at index 250.
-                    IntPtr a = ((IntPtr)(p + i * bufferWidth));
-                    Marshal.Copy(a, buffer, i * bufferStride + bufferOffset, bufferWidth);
+                    Marshal.Copy((IntPtr)(p + i * bufferWidth), buffer, i * bufferStride + bufferOffset, bufferWidth);
                 }
             }
             finally
