@@ -89,7 +89,7 @@ namespace GDALCustom
                 int size = transform.Length;
                 // The byte count must fit in an int; 0x7FFFFFFF / 8 is 268435455 elements, so
                 // longer arrays fall to -1, which becomes a huge value once cast to uint.
-                if (size <= (0x7FFFFFFF / sizeof(double)))
+                if (size <= (int.MaxValue / sizeof(double)))
                 {
                     size *= sizeof(double);
                 }
@@ -195,7 +195,7 @@ namespace GDALCustom
             // Sizes the native buffer as bufferWidth * bufferHeight doubles; for example 100 x 50
             // gives 5000 values, or 40000 bytes.
             int size = (bufferWidth * bufferHeight);
-            if (size <= (0x7FFFFFFF / sizeof(double)))
+            if (size <= (int.MaxValue / sizeof(double)))
             {
                 size *= sizeof(double);
             }
